@@ -151,6 +151,8 @@ namespace AppServer
 
         static void Main(string[] args)
         {
+            // Mono's ServiceHost blocks a pool thread for each open session and one for the accept.
+            ThreadPool.SetMinThreads(64, 64);
             User = args[1];
             Password = args[2];
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
