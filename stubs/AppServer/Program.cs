@@ -27,7 +27,7 @@ namespace AppServer
         static List<string> Records(string ProviderName)
         {
             List<string> records;
-            if (ProviderName == null || !providers.TryGetValue(ProviderName, out records))
+            if (!providers.TryGetValue(ProviderName, out records))
                 throw new FaultException("Proveedor desconocido: " + ProviderName);
             return records;
         }
