@@ -73,22 +73,15 @@ namespace KNmPlsoxBD
             }
             catch (CommunicationException ioEx)
             {
-                // The retry runs inside the catch block. If the second call fails too, its
-                // exception is not converted to a COMException and reaches the caller as a raw
-                // .NET exception.
+                // The channel is rebuilt for the next call, but the update is not repeated: it may
+                // have been applied before the connection dropped.
                 InicializaServer();
-                // Retrying repeats the whole update on the server. If the first attempt was
-                // applied before the connection dropped, the delta may be applied twice.
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null) return System.DBNull.Value;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(ioEx.GetType().FullName + Message);
             }
             catch (TimeoutException ioEx)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null) return System.DBNull.Value;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(ioEx.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {                
@@ -513,25 +506,15 @@ namespace KNmPlsoxBD
             }
             catch (CommunicationException ioEx)
             {
-                // Retrying repeats the SQL. A statement that reached the server before the failure
-                // can run twice.
+                // The channel is rebuilt for the next call, but the SQL is not run again: a
+                // statement that reached the server before the failure would run twice.
                 InicializaServer();
-                // pDataIN is cast again because the arrData from the try block is out of scope in
-                // this catch block.
-                object[] arrData = (object[])pDataIN;
-                object[] p_dataOUT;
-                int result = com.EjecutarSQL(arrData, out p_dataOUT, out pStError);
-                pDataOUT = p_dataOUT;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(ioEx.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException timeEx)
             {                
                 InicializaServer();
-                object[] arrData = (object[])pDataIN;
-                object[] p_dataOUT;
-                int result = com.EjecutarSQL(arrData, out p_dataOUT, out pStError);
-                pDataOUT = p_dataOUT;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(timeEx.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {                
@@ -563,8 +546,9 @@ namespace KNmPlsoxBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing or aborting it. The contract
-            // requires a session, so the server session for the old channel is simply abandoned.
+            // The old channel is aborted, not closed, as it may be down, so its session and
+            // connection do not stay open.
+            if (com != null) ((IClientChannel)com).Abort();
             this.com = new KactusDiscovery.ServiceWrapper<KNmPlsoxBD.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
@@ -576,8 +560,8 @@ namespace KNmPlsoxBD
         }
 
         /// <summary>
-        /// Only the current channel is released. Channels replaced by earlier reconnects are not
-        /// tracked here.
+        /// Only the current channel is released. Channels replaced by earlier reconnects were
+        /// aborted by Set_Appserver.
         /// </summary>
         public void Dispose()
         {

@@ -16,6 +16,8 @@ namespace KNmPlsoxBD.Tests
             this.standIn = standIn;
         }
 
+        const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
         static KNmPlsox Connect(StandIn server, string password)
         {
             KNmPlsox client = new KNmPlsox();
@@ -161,6 +163,7 @@ namespace KNmPlsoxBD.Tests
             {
                 KNmPlsox updates = Connect(own, StandIn.Password);
                 KNmPlsox sql = Connect(own, StandIn.Password);
+                KNmPlsox reader = Connect(own, StandIn.Password);
                 KNmPlsox refused = Connect(own, "otra");
                 int errorCount;
                 object ownerData = null;
@@ -180,13 +183,18 @@ namespace KNmPlsoxBD.Tests
                 Assert.NotEmpty(error);
                 own.Start();
 
+                // Writes are not repeated after a failure: they reconnect and report it, and the next call goes through.
+                var lost = Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("reconexion", Packet("despues"), 0, out errorCount, ref ownerData));
+                Assert.EndsWith(Inactivity, lost.Message);
                 Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("reconexion", Packet("despues"), 0, out errorCount, ref ownerData));
+                object dataOut;
+                lost = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+                Assert.EndsWith(Inactivity, lost.Message);
+                Assert.Equal(0, sql.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+
                 int recsOut;
                 object param = DBNull.Value;
-                Assert.Equal("despues", Text(updates.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref param, ref ownerData)));
-
-                object dataOut;
-                Assert.Equal(0, sql.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+                Assert.Equal("despues", Text(reader.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref param, ref ownerData)));
 
                 var ex = Assert.Throws<COMException>(() => refused.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref param, ref ownerData));
                 Assert.Equal("Usuario o clave incorrectos", ex.Message);
