@@ -14,7 +14,7 @@ namespace KNmPlsoxBD
     [ComVisible(true), Guid("0D90F814-B01E-4A0B-9D8D-3A6F3D8C08EC")]
     public interface IKNmPlsox
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();
@@ -44,8 +44,8 @@ namespace KNmPlsoxBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// This fixed user-facing message is shown in place of the real exception text on timeouts
@@ -532,7 +532,7 @@ namespace KNmPlsoxBD
             // and ProgramLogin calls. If either was never called, the saved fields are null and
             // the rebuild or the login cast fails inside the catch block, so that exception goes
             // to the COM caller as is.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // InicializaServer reports failure only when the login returns exactly 1. A return of
             // 0, which ProgramLogin gives when the channel drops or times out, passes silently,
             // and the caller then retries on a channel that may still be down.
@@ -542,14 +542,14 @@ namespace KNmPlsoxBD
             }    
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The old channel is aborted, not closed, as it may be down, so its session and
             // connection do not stay open.
             if (com != null) ((IClientChannel)com).Abort();
-            this.com = new KactusDiscovery.ServiceWrapper<KNmPlsoxBD.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            this.com = new KactusDiscovery.ServiceWrapper<KNmPlsoxBD.ServiceReference.IAppServerWcf>(host, port).Channel;
         }
 
         /// <summary>
