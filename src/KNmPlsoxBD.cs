@@ -78,10 +78,10 @@ namespace KNmPlsoxBD
                 InicializaServer();
                 throw new System.Runtime.InteropServices.COMException(ioEx.GetType().FullName + Message);
             }
-            catch (TimeoutException ioEx)
+            catch (TimeoutException timeEx)
             {
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(ioEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeEx.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {                
@@ -129,7 +129,7 @@ namespace KNmPlsoxBD
                 Params = "";
                 return result;
             }
-            catch (TimeoutException ioEx)
+            catch (TimeoutException timeEx)
             {
                 InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
