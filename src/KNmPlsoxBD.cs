@@ -444,8 +444,7 @@ namespace KNmPlsoxBD
             try
             {
                 object[] arrData = (object[])pDataIN;
-                int result = com.GenerarRMT(arrData);
-                return result;
+                return com.GenerarRMT(arrData);
             }
             catch (FaultException faultEx)
             {                
