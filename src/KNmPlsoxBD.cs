@@ -2,8 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Runtime.InteropServices;
-using Microsoft.VisualBasic;
-using System.Web;
 
 namespace KNmPlsoxBD
 {
